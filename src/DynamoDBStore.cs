@@ -34,7 +34,7 @@ namespace Geoms.DynamoDB
             JsonObject feature,
             CancellationToken cancellationToken = default)
         {
-            Table table = Table.LoadTable(_dynamoDBClient, _tableName);
+            ITable table = Table.LoadTable(_dynamoDBClient, _tableName);
 
             // The key attributes are written into the caller's object itself, so after this call
             // the passed feature also carries $PK and $ID.
