@@ -65,11 +65,14 @@ namespace Geoms.DynamoDB
                 }
             };
 
-            var items = await _dynamoDBClient.QueryAsync(request, cancellationToken);
+            // The paginator follows LastEvaluatedKey, so the items of every page are read.
+            var items = new List<Dictionary<string, AttributeValue>>();
+            await foreach (QueryResponse page in _dynamoDBClient.Paginators.Query(request).Responses.WithCancellation(cancellationToken))
+                items.AddRange(page.Items);
 
             var results = new Dictionary<string, JsonObject>();
 
-            foreach (Dictionary<string, AttributeValue> item in items.Items)
+            foreach (Dictionary<string, AttributeValue> item in items)
             {
                 // The item is converted back to JSON text and reparsed, so the returned objects
                 // still contain the $PK and $ID attributes; a non-object result throws.

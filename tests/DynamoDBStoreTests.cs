@@ -41,6 +41,12 @@ namespace Geoms.DynamoDB.Tests
             Assert.Equal(new[] { "a1", "a2" }, features.Keys);
             Assert.Equal("Mill Lane", (string)features["a2"]["name"]);
             Assert.Empty(await _store.ReadAsync(Guid.NewGuid().ToString()));
+
+            // Four items of about 390 KB do not fit in one 1 MB query page.
+            string largePartitionKey = Guid.NewGuid().ToString();
+            for (int i = 0; i < 4; i++)
+                await _store.AddAsync(largePartitionKey, $"b{i}", new JsonObject { ["name"] = new string('x', 390_000) });
+            Assert.Equal(4, (await _store.ReadAsync(largePartitionKey)).Count);
         }
     }
 }
